@@ -1,0 +1,66 @@
+using EntityStates;
+using RoR2;
+using UnityEngine;
+using UnityEngine.Networking;
+using R2API.Utils;
+
+namespace HermitCrab
+{
+    /// <summary>
+    /// Idle state while anchored; each skill press switches state, and only the authority acts on
+    /// input.
+    /// </summary>
+    public class HermitAnchored : BaseState
+    {
+        public override void OnEnter()
+        {
+            base.OnEnter();
+            
+            base.PlayCrossfade("Body", "Burrowed", 0.1f);
+
+
+        }
+
+        public override void FixedUpdate()
+        {
+            base.FixedUpdate();
+
+
+            // The primary needs no stock check, unlike the other three.
+            if (base.inputBank.skill1.down && base.isAuthority)
+                this.outer.SetNextState(new HermitPrimary());
+
+            // Several skills pressed on one tick each queue a state and spend stock; only the last
+            // queued state is used.
+            if (base.inputBank.skill2.down && base.skillLocator.secondary.stock > 0 && base.isAuthority)
+            {
+                this.outer.SetNextState(new HermitSecondary());
+                this.skillLocator.secondary.DeductStock(1);
+            }
+
+            // HermitUtility deducts a utility charge again on entry when grounded.
+            if (base.inputBank.skill3.down && base.skillLocator.utility.stock > 0 && base.isAuthority)
+            {
+                this.outer.SetNextState(new HermitUtility());
+                this.skillLocator.utility.DeductStock(1);
+            }
+
+            if (base.inputBank.skill4.down && base.skillLocator.special.stock > 0 && base.isAuthority)
+            {
+                this.outer.SetNextState(new HermitUnanchor());
+                this.skillLocator.special.DeductStock(1);
+            }
+        }
+
+        public override void OnExit()
+        {
+            base.OnExit();
+        }
+
+        public override InterruptPriority GetMinimumInterruptPriority()
+        {
+            return InterruptPriority.Vehicle;
+        }
+   
+    }
+}
