@@ -7,7 +7,7 @@ using RoR2.Skills;
 using System;
 using UnityEngine;
 using UnityEngine.Networking;
-using Skills = CalreTix.Skills;
+using Skills = CalreTix.Modules.Skills;
 
 namespace CalreTix.Modules
 {
