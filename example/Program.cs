@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 
-if (args.Length == 0)
+if (args.Length == 0 || args[0] != "CalreTix" && args[0] != "HermitCrab")
 {
     Console.Error.WriteLine("usage: dotnet run --project example -- <CalreTix|HermitCrab> [token ...]");
     return 2;

@@ -26,7 +26,7 @@ public class Session
     {
         this.output = output;
         Host.Reset();
-        Host.LoadPlugin(plugin == "CalreTix" ? typeof(CalreTix.MainPlugin) : plugin == "HermitCrab" ? typeof(HermitCrab.HermitCrab) : throw new ArgumentException("unknown plugin " + plugin));
+        Host.LoadPlugin(plugin == "CalreTix" ? typeof(CalreTix.MainPlugin) : typeof(HermitCrab.HermitCrab));
         foreach (SurvivorDef survivor in Host.Survivors)
         {
             Print($"survivor {survivor.displayNameToken}: body {survivor.bodyPrefab.name}");
