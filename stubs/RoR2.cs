@@ -16,16 +16,13 @@ namespace RoR2
     public enum TeamIndex
     {
         None = -1,
-        Neutral,
         Player,
         Monster
     }
 
     public enum HullClassification
     {
-        Human,
-        Golem,
-        BeetleQueen
+        Human
     }
 
     public class CharacterBody : MonoBehaviour
@@ -48,8 +45,6 @@ namespace RoR2
         public enum BodyFlags
         {
             None = 0,
-            IgnoreFallDamage = 1,
-            Mechanical = 2,
             ImmuneToExecutes = 4
         }
 
@@ -455,7 +450,6 @@ namespace RoR2
     [Flags]
     public enum DamageType : uint
     {
-        Generic = 0,
         Stun1s = 1 << 5,
         BypassBlock = 1 << 14,
         AOE = 1 << 20,
@@ -488,8 +482,7 @@ namespace RoR2
         public enum FalloffModel
         {
             None,
-            Linear,
-            SweetSpot
+            Linear
         }
     }
 
