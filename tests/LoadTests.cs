@@ -84,7 +84,7 @@ public class LoadTests
 
     private static Color[][] Icons(string plugin)
     {
-        Session session = new Session(plugin, TextWriter.Null);
+        new Session(plugin, TextWriter.Null);
         SkillLocator skillLocator = Host.Survivors[0].bodyPrefab.GetComponent<SkillLocator>();
         return new[] { skillLocator.primary, skillLocator.secondary, skillLocator.utility, skillLocator.special }
             .Select(slot => Enumerable.Range(0, 256).Select(i => slot.skillDef.icon.texture.GetPixel(i % 16, i / 16)).ToArray())
