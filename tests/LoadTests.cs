@@ -4,7 +4,6 @@ using System.Linq;
 using RoR2;
 using RoR2.Projectile;
 using UnityEngine;
-using UnityEngine.AddressableAssets;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -64,7 +63,7 @@ public class LoadTests
     {
         new Session("CalreTix", TextWriter.Null);
 
-        ProjectileImpactExplosion stock = Addressables.LoadAssetAsync<GameObject>("RoR2/Base/HermitCrab/HermitCrabBombProjectile.prefab").WaitForCompletion().GetComponent<ProjectileImpactExplosion>();
+        ProjectileImpactExplosion stock = SkillTests.StockBomb();
         Assert.NotEqual(BlastAttack.FalloffModel.None, stock.falloffModel);
         Assert.Equal(
             new[] { ("CalreTix/HermitPrimary", 2 * stock.blastRadius, BlastAttack.FalloffModel.None), ("CalreTix/HermitSecondary", 3 * stock.blastRadius, BlastAttack.FalloffModel.None) },

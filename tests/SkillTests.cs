@@ -163,6 +163,11 @@ public class SkillTests
         Assert.Equal(0, airborne.Body.GetBuffCount(RoR2Content.Buffs.Immune));
     }
 
+    internal static ProjectileImpactExplosion StockBomb()
+    {
+        return Addressables.LoadAssetAsync<GameObject>("RoR2/Base/HermitCrab/HermitCrabBombProjectile.prefab").WaitForCompletion().GetComponent<ProjectileImpactExplosion>();
+    }
+
     private static Session Play(string plugin, string tokens)
     {
         Session session = new Session(plugin, TextWriter.Null);
@@ -177,7 +182,7 @@ public class SkillTests
 
     private static void AssertShell(FireProjectileInfo info, string shell, float radiusFactor, float damage, DamageType damageType)
     {
-        ProjectileImpactExplosion stock = Addressables.LoadAssetAsync<GameObject>("RoR2/Base/HermitCrab/HermitCrabBombProjectile.prefab").WaitForCompletion().GetComponent<ProjectileImpactExplosion>();
+        ProjectileImpactExplosion stock = StockBomb();
         ProjectileImpactExplosion explosion = info.projectilePrefab.GetComponent<ProjectileImpactExplosion>();
         Assert.Equal(shell, info.projectilePrefab.name);
         Assert.Equal(radiusFactor * stock.blastRadius, explosion.blastRadius);
