@@ -1,6 +1,6 @@
 // Stand-in for the game's entity states (EntityStates and its sub-namespaces): the state base
-// classes, the characters' main state, and the stock states whose sounds and effects the plugins
-// borrow (blank placeholders here).
+// classes, the characters' main and stun states, and the stock states whose sounds and effects the
+// plugins borrow (blank placeholders here).
 using System;
 using RoR2;
 using UnityEngine;
@@ -123,6 +123,26 @@ namespace EntityStates
 
     public class Idle : EntityState
     {
+    }
+
+    /// <summary>Stunned: no control until stunDuration has passed, then the main state.</summary>
+    public class StunState : BaseState
+    {
+        public float stunDuration;
+
+        public override void FixedUpdate()
+        {
+            base.FixedUpdate();
+            if (fixedAge >= stunDuration)
+            {
+                outer.SetNextStateToMain();
+            }
+        }
+
+        public override InterruptPriority GetMinimumInterruptPriority()
+        {
+            return InterruptPriority.Stun;
+        }
     }
 
     /// <summary>Walks, jumps and runs the held skills; leaving it stops the walk.</summary>

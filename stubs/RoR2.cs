@@ -1,6 +1,6 @@
 // Stand-in for the game's runtime types (RoR2, RoR2.Navigation, KinematicCharacterController):
 // bodies and their stats and buffs, the character motor on flat ground, inputs, skill slots,
-// targeting, the ground node graph and chat. Sounds and effects do nothing.
+// targeting, blast attacks, the ground node graph and chat. Sounds and effects do nothing.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -478,6 +478,19 @@ namespace RoR2
         public float procCoefficient;
         public float radius;
         public TeamIndex teamIndex;
+
+        /// <summary>Hits the hurt boxes of other teams within the radius; Stun1s stuns each one that can be stunned for a second.</summary>
+        public void Fire()
+        {
+            foreach (HurtBox hurtBox in Scene.FindAll<HurtBox>().ToArray())
+            {
+                if (hurtBox.GetComponent<TeamComponent>().teamIndex != teamIndex && (hurtBox.transform.position - position).magnitude <= radius
+                    && (damageType & DamageType.Stun1s) != 0 && hurtBox.GetComponent<SetStateOnHurt>().canBeHitStunned)
+                {
+                    EntityStateMachine.FindByCustomName(hurtBox.gameObject, "Body").SetInterruptState(new StunState { stunDuration = 1f }, InterruptPriority.Stun);
+                }
+            }
+        }
 
         public enum FalloffModel
         {

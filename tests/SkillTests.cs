@@ -129,21 +129,32 @@ public class SkillTests
     [Theory]
     [InlineData("CalreTix")]
     [InlineData("HermitCrab")]
-    public void Anchored_spout_needs_stock(string plugin)
+    public void Anchored_skills_need_stock_and_only_the_one_that_runs_spends_it(string plugin)
     {
         Session session = Play(plugin, "4 .*55 2 .*25 2 .*25");
 
         Assert.Single(Host.FiredProjectiles);
-        Assert.Equal(new[] { "HermitAnchored -> HermitSecondary", "HermitSecondary -> HermitAnchored" }, States(session, "Body").Skip(2).Select(line => line.Substring(line.IndexOf("Body ") + 5)));
+        Assert.Equal(new[] { "HermitAnchored -> HermitSecondary", "HermitSecondary -> HermitAnchored" }, AnchoredStates(session));
+
+        Session together = Play(plugin, "4 .*55");
+        SkillLocator skills = together.Body.GetComponent<SkillLocator>();
+        skills.utility.stock = 2;
+        together.Play("23 .*70");
+        Assert.Equal(new[] { "HermitAnchored -> HermitUtility", "HermitUtility -> HermitAnchored" }, AnchoredStates(together));
+        Assert.Equal(1, skills.secondary.stock);
+        Assert.Equal(1, skills.utility.stock);
     }
 
     [Theory]
-    [InlineData("CalreTix")]
-    [InlineData("HermitCrab")]
-    public void Reposition_tunnels_hidden_to_the_node_ahead_and_only_from_the_ground(string plugin)
+    [InlineData("CalreTix", "GenericCharacterMain")]
+    [InlineData("HermitCrab", "StunState")]
+    public void Reposition_tunnels_hidden_to_the_node_ahead_and_only_from_the_ground(string plugin, string enemyState)
     {
-        Session session = Play(plugin, "3w w .*10");
+        Session session = new Session(plugin, TextWriter.Null);
+        CharacterBody enemy = Host.PlaceEnemy(new Vector3(0, 0, 20));
+        session.Play("3w w .*10");
 
+        Assert.Equal(enemyState, EntityStateMachine.FindByCustomName(enemy.gameObject, "Body").state.GetType().Name);
         Assert.Equal(1, session.Body.GetBuffCount(RoR2Content.Buffs.Immune));
         Assert.Equal(1, session.Body.GetBuffCount(RoR2Content.Buffs.Cloak));
         Assert.Equal(Vector3.zero, session.Body.GetComponent<ModelLocator>().modelTransform.localScale);
@@ -161,6 +172,13 @@ public class SkillTests
         Assert.Equal(new[] { "6: Body GenericCharacterMain -> HermitUtility", "7: Body HermitUtility -> GenericCharacterMain" }, States(airborne, "Body"));
         Assert.Equal(1, airborne.Body.GetComponent<SkillLocator>().utility.stock);
         Assert.Equal(0, airborne.Body.GetBuffCount(RoR2Content.Buffs.Immune));
+
+        Session interrupted = Play(plugin, "3w w .*10");
+        EntityStateMachine.FindByCustomName(interrupted.Body.gameObject, "Body").SetNextState(new EntityStates.Idle());
+        interrupted.Play(".");
+        Assert.Equal(0, interrupted.Body.GetBuffCount(RoR2Content.Buffs.Immune));
+        Assert.Equal(0, interrupted.Body.GetBuffCount(RoR2Content.Buffs.Cloak));
+        Assert.True(interrupted.Body.GetComponent<CharacterMotor>().enabled);
     }
 
     internal static ProjectileImpactExplosion StockBomb()
@@ -178,6 +196,11 @@ public class SkillTests
     private static string[] States(Session session, string machine)
     {
         return session.Log.Where(line => line.Contains(": " + machine + " ")).ToArray();
+    }
+
+    private static string[] AnchoredStates(Session session)
+    {
+        return States(session, "Body").Skip(2).Select(line => line.Substring(line.IndexOf("Body ") + 5)).ToArray();
     }
 
     private static void AssertShell(FireProjectileInfo info, string shell, float radiusFactor, float damage, DamageType damageType)

@@ -26,30 +26,34 @@ namespace HermitCrab
             base.FixedUpdate();
 
 
+            GenericSkill spent = null;
             // The primary needs no stock check, unlike the other three.
             if (base.inputBank.skill1.down && base.isAuthority)
                 this.outer.SetNextState(new HermitPrimary());
 
-            // Several skills pressed on one tick each queue a state and spend stock; only the last
-            // queued state is used.
+            // Several skills pressed on one tick each queue a state; only the last queued state is
+            // used, and only it spends stock.
             if (base.inputBank.skill2.down && base.skillLocator.secondary.stock > 0 && base.isAuthority)
             {
                 this.outer.SetNextState(new HermitSecondary());
-                this.skillLocator.secondary.DeductStock(1);
+                spent = this.skillLocator.secondary;
             }
 
-            // HermitUtility deducts a utility charge again on entry when grounded.
+            // HermitUtility deducts its own utility charge on entry when grounded.
             if (base.inputBank.skill3.down && base.skillLocator.utility.stock > 0 && base.isAuthority)
             {
                 this.outer.SetNextState(new HermitUtility());
-                this.skillLocator.utility.DeductStock(1);
+                spent = null;
             }
 
             if (base.inputBank.skill4.down && base.skillLocator.special.stock > 0 && base.isAuthority)
             {
                 this.outer.SetNextState(new HermitUnanchor());
-                this.skillLocator.special.DeductStock(1);
+                spent = this.skillLocator.special;
             }
+
+            if (spent)
+                spent.DeductStock(1);
         }
 
         public override void OnExit()

@@ -38,8 +38,7 @@ namespace HermitCrab
             if (isGrounded)
             {
                 successful = true;
-                // Takes a further utility charge on top of whatever the caller deducted, so
-                // entering from HermitAnchored costs two stocks.
+                // Takes the utility charge here, also when entered from HermitAnchored.
                 this.skillLocator.utility.DeductStock(1);
                 // The motor is off while tunnelling so gravity and collisions do not fight the
                 // direct position set in FixedUpdate.
@@ -67,10 +66,10 @@ namespace HermitCrab
                 blastAttack.procCoefficient = 0;
                 blastAttack.radius = 25;
                 blastAttack.teamIndex = GetTeam();
-                
+                blastAttack.Fire();
 
-                // Buffs are server-owned, and the surfacing branch removes them under the same
-                // check so counts stay balanced.
+                // Buffs are server-owned, and the surfacing branch, or OnExit before it, removes
+                // them under the same check so counts stay balanced.
                 if (NetworkServer.active)
                 {
                     characterBody.AddBuff(RoR2Content.Buffs.Immune);
@@ -151,6 +150,16 @@ namespace HermitCrab
         {
             // Restores scale even if interrupted underground, so the body is never left invisible.
             GetModelTransform().localScale = Vector3.one;
+            // Interrupted before surfacing: restores the motor and buffs as surfacing would.
+            if (successful && !emerged)
+            {
+                this.characterMotor.enabled = true;
+                if (NetworkServer.active)
+                {
+                    this.characterBody.RemoveBuff(RoR2Content.Buffs.Immune);
+                    this.characterBody.RemoveBuff(RoR2Content.Buffs.Cloak);
+                }
+            }
             base.OnExit();
         }
 

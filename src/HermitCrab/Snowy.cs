@@ -36,11 +36,14 @@ namespace HermitCrab
             myBullet.GetComponent<ProjectileImpactExplosion>().blastRadius *= 2f;
             myBullet.GetComponent<ProjectileImpactExplosion>().falloffModel = RoR2.BlastAttack.FalloffModel.None;
             HuntressTracker tracker = GetComponent<HuntressTracker>();
-            // With no tracked target, leave at once. Duration stays 0, so FixedUpdate would also
-            // exit on its first tick.
+            // With no tracked target, leave at once, back to the anchored state if anchored.
+            // Duration stays 0, so FixedUpdate would also exit on its first tick.
             if (!tracker.GetTrackingTarget())
             {
-                outer.SetNextStateToMain();
+                if (wasAnchored)
+                    outer.SetNextState(new HermitAnchored());
+                else
+                    outer.SetNextStateToMain();
                 return;
             }
 

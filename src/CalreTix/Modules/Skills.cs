@@ -35,10 +35,13 @@ namespace CalreTix.Modules
                 wasAnchored = GetComponent<HermitComponent>().isAnchored;
                 var huntress = GetComponent<HuntressTracker>();
                 // With no tracked target the mortar has nowhere to aim, so the state ends
-                // immediately without firing or spending time.
+                // immediately without firing or spending time, back to the anchor if anchored.
                 if (!huntress.GetTrackingTarget())
                 {
-                    outer.SetNextStateToMain();
+                    if (wasAnchored)
+                        outer.SetNextState(new HermitAnchored());
+                    else
+                        outer.SetNextStateToMain();
                     return;
                 }
                 // Example: attack speed 2 gives 1.4 / 2 = 0.7 s, halved to 0.35 s while anchored.
@@ -222,7 +225,8 @@ namespace CalreTix.Modules
                     // immediately without consuming a charge.
                     skillLocator.utility.DeductStock(1);
                     // The motor is disabled so gravity and collision do not fight the scripted
-                    // SetPositionAndRotation movement. It is re-enabled on emerging.
+                    // SetPositionAndRotation movement. It is re-enabled on emerging, or on exit
+                    // before it.
                     characterMotor.enabled = false;
                     // Scaling the model to zero hides it while burrowed. OnExit restores it, so an
                     // interrupted tunnel never leaves it invisible.
@@ -256,8 +260,8 @@ namespace CalreTix.Modules
                     attack.radius = 25f;
                     attack.teamIndex = GetTeam();
                     // Buffs are network state and may only be added on the server. They are
-                    // removed at emerge under the same check, so the add/remove pairs stay
-                    // balanced.
+                    // removed at emerge, or on exit before it, under the same check, so the
+                    // add/remove pairs stay balanced.
                     if (NetworkServer.active)
                     {
                         this.characterBody.AddBuff(RoR2Content.Buffs.Immune);
@@ -327,6 +331,17 @@ namespace CalreTix.Modules
             public override void OnExit()
             {
                 GetModelTransform().localScale = Vector3.one;
+                // Ended before emerging: re-enables the motor and removes the buffs as emerging
+                // would.
+                if (successful && !emerged)
+                {
+                    characterMotor.enabled = true;
+                    if (NetworkServer.active)
+                    {
+                        this.characterBody.RemoveBuff(RoR2Content.Buffs.Immune);
+                        this.characterBody.RemoveBuff(RoR2Content.Buffs.Cloak);
+                    }
+                }
                 base.OnExit();
             }
 
@@ -410,29 +425,33 @@ namespace CalreTix.Modules
                 base.FixedUpdate();
 
                 // Checks run in order and each SetNextState overwrites the previous one, so when
-                // several buttons are held the later skill wins. Any stock deducted for an
-                // overwritten choice is still spent.
+                // several buttons are held the later skill wins. Only the skill that wins spends
+                // stock.
+                GenericSkill spent = null;
                 if (inputBank.skill1.down && isAuthority)
                 {
                     this.outer.SetNextState(new HermitPrimary());
                 }
                 // Stock is deducted here because these states are entered directly rather than
                 // through the skill system. For the same reason, HermitPrimary spends no stock.
+                // HermitUtility spends its own charge on entry.
                 if (inputBank.skill2.down && skillLocator.secondary.stock > 0 && isAuthority)
                 {
                     this.outer.SetNextState(new HermitSecondary());
-                    skillLocator.secondary.DeductStock(1);
+                    spent = skillLocator.secondary;
                 }
                 if (inputBank.skill3.down && skillLocator.utility.stock > 0 && isAuthority)
                 {
                     this.outer.SetNextState(new HermitUtility());
-                    skillLocator.utility.DeductStock(1);
+                    spent = null;
                 }
                 if (inputBank.skill4.down && skillLocator.special.stock > 0 && isAuthority)
                 {
                     this.outer.SetNextState(new HermitUnanchor());
-                    skillLocator.special.DeductStock(1);
+                    spent = skillLocator.special;
                 }
+                if (spent)
+                    spent.DeductStock(1);
             }
 
             public override void OnExit()
