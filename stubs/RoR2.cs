@@ -482,10 +482,14 @@ namespace RoR2
         /// <summary>Hits the hurt boxes of other teams within the radius; Stun1s stuns each one that can be stunned for a second.</summary>
         public void Fire()
         {
-            foreach (HurtBox hurtBox in Scene.FindAll<HurtBox>().ToArray())
+            if ((damageType & DamageType.Stun1s) == 0)
+            {
+                return;
+            }
+            foreach (HurtBox hurtBox in Scene.FindAll<HurtBox>())
             {
                 if (hurtBox.GetComponent<TeamComponent>().teamIndex != teamIndex && (hurtBox.transform.position - position).magnitude <= radius
-                    && (damageType & DamageType.Stun1s) != 0 && hurtBox.GetComponent<SetStateOnHurt>().canBeHitStunned)
+                    && hurtBox.GetComponent<SetStateOnHurt>().canBeHitStunned)
                 {
                     EntityStateMachine.FindByCustomName(hurtBox.gameObject, "Body").SetInterruptState(new StunState { stunDuration = 1f }, InterruptPriority.Stun);
                 }
