@@ -93,7 +93,7 @@ namespace HermitCrab
             
             if (successful)
             {
-                if ((bool)((UnityEngine.Object)this.characterMotor) && (bool)((UnityEngine.Object)this.characterDirection))
+                if (this.characterMotor && this.characterDirection)
                 {
                     this.characterMotor.velocity = Vector3.zero;
                 }
@@ -108,7 +108,7 @@ namespace HermitCrab
                     Ray ray = new Ray(this.characterBody.corePosition + Vector3.up * 40f, Vector3.down);
                     float maxDistance = 80f;
                     RaycastHit raycastHit;
-                    if (Physics.Raycast(ray, out raycastHit, maxDistance, (int)LayerIndex.world.mask, QueryTriggerInteraction.Ignore))
+                    if (Physics.Raycast(ray, out raycastHit, maxDistance, LayerIndex.world.mask, QueryTriggerInteraction.Ignore))
                     {
                     EffectManager.SimpleEffect(BurrowOut.burrowPrefab, raycastHit.point, Quaternion.identity, false);
                     }

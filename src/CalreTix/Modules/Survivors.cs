@@ -76,8 +76,8 @@ namespace CalreTix.Modules
             // A fresh params object replaces whatever the cloned body had. The camera sits 12
             // units behind and 0.5 up, and the pivot is 2 units up.
             CharacterCameraParams characterCamera = component.GetComponent<CameraTargetParams>().cameraParams = new CharacterCameraParams();
-            characterCamera.data.idealLocalCameraPos = (BlendableVector3)new Vector3(0, 0.5f, -12f);
-            characterCamera.data.pivotVerticalOffset = (BlendableFloat)2f;
+            characterCamera.data.idealLocalCameraPos = new Vector3(0, 0.5f, -12f);
+            characterCamera.data.pivotVerticalOffset = 2f;
 
             // Damage never hit-stuns this body, though other SetStateOnHurt effects are left as
             // they were.
