@@ -61,26 +61,25 @@ namespace HermitCrab
             if (base.isAuthority)
             {
                 Ray aimRay = base.GetAimRay();
-                Vector3 targetOffset = Vector3.zero;
 
                 {
-                    // targetOffset is zero, so the shell aims at the target's pivot position.
-                    Vector3 targetPosition = tracker.GetTrackingTarget().transform.position + targetOffset * 100f;
+                    // The shell aims at the target's pivot position.
+                    Vector3 targetPosition = tracker.GetTrackingTarget().transform.position;
                     float speed = 40f;
                     float horizontalSpeed = speed;
 
                     Vector3 toTarget = targetPosition - aimRay.origin;
-                    // Despite its type, normalized holds the flat x/z direction. Its .y component
-                    // is the world z, which is why z takes normalized.y below.
-                    Vector3 normalized = new Vector2(toTarget.x, toTarget.z).normalized;
+                    // flatDirection is the x/z direction. Its .y component is the world z, which
+                    // is why z takes flatDirection.y below.
+                    Vector2 flatDirection = new Vector2(toTarget.x, toTarget.z).normalized;
 
-                    float magnitude = new Vector2(toTarget.x, toTarget.z).magnitude;
+                    float flatDistance = new Vector2(toTarget.x, toTarget.z).magnitude;
 
                     // The flight time is the horizontal distance divided by 40. For example, a
                     // target 80 units away lands after 2 seconds, and ySpeed is whatever vertical
                     // speed reaches toTarget.y in that time.
-                    float ySpeed = Trajectory.CalculateInitialYSpeed(magnitude / horizontalSpeed, toTarget.y);
-                    Vector3 velocity = new Vector3(normalized.x * horizontalSpeed, ySpeed, normalized.y * horizontalSpeed);
+                    float ySpeed = Trajectory.CalculateInitialYSpeed(flatDistance / horizontalSpeed, toTarget.y);
+                    Vector3 velocity = new Vector3(flatDirection.x * horizontalSpeed, ySpeed, flatDirection.y * horizontalSpeed);
                     // The projectile speed is overridden with the full launch speed, and the aim
                     // direction is set to the unit launch vector, so the arc lands on the target.
                     speed = velocity.magnitude;
@@ -103,8 +102,7 @@ namespace HermitCrab
                     int shot = 0;
                     while (shot < 1)
                     {
-                        Vector3 forward = aimRay.direction;
-                        fireProjectileInfo.rotation = Quaternion.LookRotation(forward);
+                        fireProjectileInfo.rotation = Quaternion.LookRotation(aimRay.direction);
                         ProjectileManager.instance.FireProjectile(fireProjectileInfo);
                         shot++;
                     }
@@ -146,7 +144,6 @@ namespace HermitCrab
 
         float totalDuration = 0.75f;
         GameObject myBulletD;
-        GameObject myBulletU;
         bool wasAnchored = false;
 
         public override void OnEnter()
@@ -170,7 +167,6 @@ namespace HermitCrab
             Util.PlaySound(FireMortar.mortarSoundString, base.gameObject);
             if (base.isAuthority)
             {
-                Ray aimRay = base.GetAimRay();
                 FireProjectileInfo fireProjectileInfo = default(FireProjectileInfo);
                 fireProjectileInfo.position = base.characterBody.corePosition;
                 fireProjectileInfo.crit = base.characterBody.RollCrit();
@@ -190,12 +186,7 @@ namespace HermitCrab
                 fireProjectileInfo.rotation = Quaternion.LookRotation(Vector3.down, Vector3.up);
                 ProjectileManager.instance.FireProjectile(fireProjectileInfo);
 
-                //Recoil
-                if (base.isGrounded)
-                {
-
-                }
-                else
+                if (!base.isGrounded)
                 {
                     // In the air, the vertical velocity is replaced with 24, not added to, so the
                     // hop always has the same height however fast the crab was falling.

@@ -33,10 +33,10 @@ namespace CalreTix.Modules
             {
                 base.OnEnter();
                 wasAnchored = GetComponent<HermitComponent>().isAnchored;
-                var huntress = GetComponent<HuntressTracker>();
+                var tracker = GetComponent<HuntressTracker>();
                 // With no tracked target the mortar has nowhere to aim, so the state ends
                 // immediately without firing or spending time, back to the anchor if anchored.
-                if (!huntress.GetTrackingTarget())
+                if (!tracker.GetTrackingTarget())
                 {
                     if (wasAnchored)
                         outer.SetNextState(new HermitAnchored());
@@ -57,24 +57,22 @@ namespace CalreTix.Modules
                 if (isAuthority)
                 {
                     var ray = GetAimRay();
-                    var offset = Vector3.zero;
-                    var position = huntress.GetTrackingTarget().transform.position + offset * 100f;
-                    var velocity = 40f;
+                    var position = tracker.GetTrackingTarget().transform.position;
+                    var speed = 40f;
 
                     // Solves for a launch whose horizontal speed is fixed at 40 and whose vertical
                     // speed lands the mortar on the target. The final speed and direction then
                     // come from that vector. If the target is directly above or below, the
                     // horizontal distance is zero and the division yields non-finite values.
-                    float magnitude;
+                    float flatDistance;
                     {
-                        var initialVelocity = velocity;
-                        var vector = position - ray.origin;
-                        var vector2 = new Vector2(vector.x, vector.z);
-                        magnitude = vector2.magnitude;
-                        var u = Trajectory.CalculateInitialYSpeed(magnitude / initialVelocity, vector.y);
-                        var vector3 = new Vector3(vector2.x / magnitude * initialVelocity, u, vector2.y / magnitude * initialVelocity);
-                        velocity = vector3.magnitude;
-                        ray.direction = vector3 / velocity;
+                        var toTarget = position - ray.origin;
+                        var flatToTarget = new Vector2(toTarget.x, toTarget.z);
+                        flatDistance = flatToTarget.magnitude;
+                        var ySpeed = Trajectory.CalculateInitialYSpeed(flatDistance / speed, toTarget.y);
+                        var velocity = new Vector3(flatToTarget.x / flatDistance * speed, ySpeed, flatToTarget.y / flatDistance * speed);
+                        speed = velocity.magnitude;
+                        ray.direction = velocity / speed;
                     }
                     var fireProjectileInfo = default(FireProjectileInfo);
                     fireProjectileInfo.position = ray.origin;
@@ -85,15 +83,14 @@ namespace CalreTix.Modules
                     fireProjectileInfo.procChainMask = default;
                     fireProjectileInfo.useFuseOverride = false;
                     fireProjectileInfo.useSpeedOverride = true;
-                    fireProjectileInfo.speedOverride = velocity;
+                    fireProjectileInfo.speedOverride = speed;
                     fireProjectileInfo.damageTypeOverride = DamageType.BypassBlock;
                     fireProjectileInfo.target = null;
                     fireProjectileInfo.projectilePrefab = myBullet;
                     // A single iteration. Every shot shares the same direction.
                     for (var i = 0; i < 1; i++)
                     {
-                        var value = ray.direction;
-                        fireProjectileInfo.rotation = Quaternion.LookRotation(value);
+                        fireProjectileInfo.rotation = Quaternion.LookRotation(ray.direction);
                         ProjectileManager.instance.FireProjectile(fireProjectileInfo);
                     }
                 }
@@ -144,7 +141,6 @@ namespace CalreTix.Modules
 
                 if (isAuthority)
                 {
-                    var aimRay = GetAimRay();
                     var fireProjectileInfo = default(FireProjectileInfo);
                     fireProjectileInfo.position = characterBody.corePosition;
                     fireProjectileInfo.crit = characterBody.RollCrit();
@@ -235,14 +231,14 @@ namespace CalreTix.Modules
                     // The tunnel distance grows with move speed. Example: full stick input at move
                     // speed 7 aims 28 units ahead. With no input the closest node to the current
                     // position is used.
-                    Vector3 vector = inputBank.moveVector * 4f * moveSpeedStat;
+                    Vector3 idealDirection = inputBank.moveVector * 4f * moveSpeedStat;
                     blinkDestination = transform.position;
                     blinkStart = transform.position;
                     NodeGraph groundNodes = SceneInfo.instance.groundNodes;
                     // Snaps the target to the closest ground node so the crab cannot emerge off
                     // the navmesh. The search range is unlimited, so a node is found whenever the
                     // graph has any.
-                    NodeGraph.NodeIndex nodeIndex = groundNodes.FindClosestNode(transform.position + vector, characterBody.hullClassification, float.PositiveInfinity);
+                    NodeGraph.NodeIndex nodeIndex = groundNodes.FindClosestNode(transform.position + idealDirection, characterBody.hullClassification, float.PositiveInfinity);
                     groundNodes.GetNodePosition(nodeIndex, out blinkDestination);
                     // Node positions are foot-level, so the offset from feet to transform is added
                     // back. Without it the body would end up sunk by that height.
