@@ -37,9 +37,9 @@ namespace HermitCrab
             ht.maxTrackingAngle = 15f;
             ht.maxTrackingDistance = 1000;
 
-            GameObject model2 = myCharacter.GetComponent<ModelLocator>().modelBaseTransform.gameObject;
-            model2.transform.localScale = Vector3.one;
-            myCharacter.GetComponent<RoR2.CharacterBody>().aimOriginTransform.Translate(new Vector3(0f, 0f, 0f));
+            GameObject modelBase = myCharacter.GetComponent<ModelLocator>().modelBaseTransform.gameObject;
+            modelBase.transform.localScale = Vector3.one;
+            myCharacter.GetComponent<RoR2.CharacterBody>().aimOriginTransform.Translate(Vector3.zero);
             myCharacter.GetComponent<CharacterBody>().bodyFlags = CharacterBody.BodyFlags.ImmuneToExecutes;
             // Copy the camera position from the Croco body so the view sits behind this model at a
             // usable distance.
@@ -119,19 +119,19 @@ namespace HermitCrab
             cb.levelMoveSpeed = 0f;
             cb.baseAttackSpeed = 1;
             cb.baseJumpPower = 15;
-            cb.name = $"Hermit Crab Survivor";
+            cb.name = "Hermit Crab Survivor";
             cb.crosshairPrefab = Resources.Load<GameObject>("Prefabs/CharacterBodies/HuntressBody").GetComponent<CharacterBody>().crosshairPrefab;
             cb.preferredPodPrefab = Resources.Load<GameObject>("Prefabs/CharacterBodies/ToolbotBody").GetComponent<CharacterBody>().preferredPodPrefab;
 
-            SurvivorDef scav = ScriptableObject.CreateInstance<SurvivorDef>();
-            scav.bodyPrefab = myCharacter;
-            scav.descriptionToken = $"Hermit Crab is... an actual crab!! <style=cSub>\r\n\r\n < ! > Tips go here." + Environment.NewLine + "";
-            scav.displayPrefab = myDisplay;
-            scav.primaryColor = new Color(0.5f, 0.5f, 0.5f);
-            scav.displayNameToken = "Hermit Crab";
-            scav.desiredSortPosition = 44.44f;
+            SurvivorDef survivorDef = ScriptableObject.CreateInstance<SurvivorDef>();
+            survivorDef.bodyPrefab = myCharacter;
+            survivorDef.descriptionToken = "Hermit Crab is... an actual crab!! <style=cSub>\r\n\r\n < ! > Tips go here." + Environment.NewLine;
+            survivorDef.displayPrefab = myDisplay;
+            survivorDef.primaryColor = new Color(0.5f, 0.5f, 0.5f);
+            survivorDef.displayNameToken = "Hermit Crab";
+            survivorDef.desiredSortPosition = 44.44f;
 
-            SurvivorAPI.AddSurvivor(scav);
+            SurvivorAPI.AddSurvivor(survivorDef);
 
             // Both the primary and the secondary run on the "Weapon" machine, so a state machine
             // with that exact name has to exist on the body.

@@ -20,30 +20,30 @@ namespace CalreTix.Modules
         {
             GameObject characterPrefab = Tools.CreateBody("CalreTix/PlayerHermitCrab", "RoR2/Base/HermitCrab/HermitCrabBody.prefab");
 
-            CharacterBody component = characterPrefab.GetComponent<CharacterBody>();
+            CharacterBody characterBody = characterPrefab.GetComponent<CharacterBody>();
 
             #region body
             // Plain assignment replaces every flag the cloned body had, leaving ImmuneToExecutes
             // as the only one.
-            component.bodyFlags = CharacterBody.BodyFlags.ImmuneToExecutes;
+            characterBody.bodyFlags = CharacterBody.BodyFlags.ImmuneToExecutes;
 
             // The per-level values are growth per level. Health gains 36 per level, so with the
             // usual one-level-in growth a level 3 crab has 120 + 2 × 36 = 192. Regen gains 0.2 and
             // damage gains 2.4 per level.
-            component.baseMaxHealth = 120; component.levelMaxHealth = 120 * 0.3f;
-            component.baseRegen = 1; component.levelRegen = 1 * 0.2f;
-            component.baseMaxShield = 0; component.levelMaxShield = 0;
+            characterBody.baseMaxHealth = 120; characterBody.levelMaxHealth = characterBody.baseMaxHealth * 0.3f;
+            characterBody.baseRegen = 1; characterBody.levelRegen = characterBody.baseRegen * 0.2f;
+            characterBody.baseMaxShield = 0; characterBody.levelMaxShield = 0;
             // A growth of zero means speed, shield, crit and armor stay at their base values at
             // every level.
-            component.baseMoveSpeed = 7; component.levelMoveSpeed = 0;
-            component.baseAcceleration = 80;
-            component.baseDamage = 12; component.levelDamage = 12 * 0.2f;
-            component.baseAttackSpeed = 1;
-            component.baseCrit = 1; component.levelCrit = 0;
-            component.baseArmor = 0; component.levelArmor = 0;
-            component.baseNameToken = "Hermit Crab Survivor";
-            component.baseJumpCount = 1;
-            component.baseJumpPower = 15;
+            characterBody.baseMoveSpeed = 7; characterBody.levelMoveSpeed = 0;
+            characterBody.baseAcceleration = 80;
+            characterBody.baseDamage = 12; characterBody.levelDamage = characterBody.baseDamage * 0.2f;
+            characterBody.baseAttackSpeed = 1;
+            characterBody.baseCrit = 1; characterBody.levelCrit = 0;
+            characterBody.baseArmor = 0; characterBody.levelArmor = 0;
+            characterBody.baseNameToken = "Hermit Crab Survivor";
+            characterBody.baseJumpCount = 1;
+            characterBody.baseJumpPower = 15;
             #endregion
 
             #region others
@@ -62,7 +62,7 @@ namespace CalreTix.Modules
             GameObject model = characterPrefab.GetComponent<ModelLocator>().modelBaseTransform.gameObject;
             model.transform.localScale = Vector3.one;
 
-            characterPrefab.GetComponent<CharacterBody>().aimOriginTransform.Translate(new Vector3(0, 0f, 0));
+            characterPrefab.GetComponent<CharacterBody>().aimOriginTransform.Translate(Vector3.zero);
             characterPrefab.GetComponent<Interactor>().maxInteractionDistance = 5;
 
             // Primary and secondary name "Weapon" as their activation machine, so this customName
@@ -75,7 +75,7 @@ namespace CalreTix.Modules
 
             // A fresh params object replaces whatever the cloned body had. The camera sits 12
             // units behind and 0.5 up, and the pivot is 2 units up.
-            CharacterCameraParams characterCamera = component.GetComponent<CameraTargetParams>().cameraParams = new CharacterCameraParams();
+            CharacterCameraParams characterCamera = characterBody.GetComponent<CameraTargetParams>().cameraParams = new CharacterCameraParams();
             characterCamera.data.idealLocalCameraPos = new Vector3(0, 0.5f, -12f);
             characterCamera.data.pivotVerticalOffset = 2f;
 
